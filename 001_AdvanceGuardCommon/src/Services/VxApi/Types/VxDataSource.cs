@@ -6,7 +6,7 @@ namespace AdvanceGuardCommon.Services.VxApi.Types
     {
         private readonly DataSource _dataSource;
 
-        public Primitives.DataSourceTypes Type => _dataSource.Type;
+        public Primitives.DataSourceTypes Type => (Primitives.DataSourceTypes)_dataSource.Type;
 
         public int Number => _dataSource.Number;
 
