@@ -17,6 +17,8 @@ using Prism.Regions;
 
 namespace AdvanceGuardPlugin.ViewModels
 {
+	using Utils = AdvanceGuardCommon.Utils;
+
 	internal class EventsViewModel : BaseViewModel
 	{
 		private static readonly NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
