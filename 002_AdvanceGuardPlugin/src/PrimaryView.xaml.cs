@@ -19,6 +19,8 @@ namespace AdvanceGuardPlugin.Views
 			InitializeComponent();
 
 			RegionManager.SetRegionManager(this, regionManager);
+			regionManager.RequestNavigate("HeaderRegion", "HeaderView");
+			regionManager.RequestNavigate("BodyRegion", "EventsView");
 		}
 
 		#endregion Constructor

@@ -34,6 +34,18 @@ namespace Pelco.Phoenix.PluginHostInterfaces
     public interface IHost
     {
         /// <summary>
+        /// Address of the VX system that OpsCenter is logged in to.
+        /// </summary>
+        string VxHost { get; }
+
+        int VxPort { get; }
+
+        /// <summary>
+        /// Auth token of the OpsCenter user's VX session.
+        /// </summary>
+        string VxAuthToken { get; }
+
+        /// <summary>
         /// Asks OpsCenter to close the plug-in.
         /// </summary>
         void RequestClose();

@@ -318,7 +318,6 @@ namespace Prism.Unity
             Shell = CreateShell();
             if (Shell != null)
             {
-                RegionManager.SetRegionManager(Shell, Container.Resolve<IRegionManager>());
                 InitializeShell();
             }
             Container.Resolve<IModuleManager>().Run();

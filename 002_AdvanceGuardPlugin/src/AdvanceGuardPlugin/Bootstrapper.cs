@@ -1,10 +1,13 @@
 using AdvanceGuardCommon;
+using AdvanceGuardCommon.Services.VxApi;
+using AdvanceGuardCommon.Services.VxApi.Types;
 using AdvanceGuardPlugin.Services.PluginHost;
 using AdvanceGuardPlugin.Views;
 using NLog;
 using Prism.Modularity;
 using Prism.Unity;
 using System;
+using System.Configuration;
 using System.Windows;
 using Unity;
 
@@ -56,6 +59,9 @@ namespace AdvanceGuardPlugin
 			Container.RegisterTypeForNavigation<HeaderView, ViewModels.HeaderViewModel>("HeaderView");
 			Container.RegisterTypeForNavigation<EventsView, ViewModels.EventsViewModel>("EventsView");
 			Container.RegisterTypeForNavigation<SettingsView, ViewModels.SettingsViewModel>("SettingsView");
+
+			// log in to VX, the views wait for it
+			Container.Resolve<IVxApiSvc>().LoginForever(GetVxInfo());
 		}
 
 		/// <summary>
@@ -133,6 +139,21 @@ namespace AdvanceGuardPlugin
 		}
 
 		#endregion Methods - Handlers
+
+		/// <summary>
+		/// The VX system to log in to: OpsCenter's, with its user's auth token, when hosted; else the one in App.config.
+		/// </summary>
+		private static VxInfo GetVxInfo()
+		{
+			if (Utils.PluginHost != null)
+			{
+				return new VxInfo { Host = Utils.PluginHost.VxHost, Port = (ushort)Utils.PluginHost.VxPort, AuthToken = Utils.PluginHost.VxAuthToken };
+			}
+
+			var settings = ConfigurationManager.AppSettings;
+			ushort.TryParse(settings["VxPort"], out ushort port);
+			return new VxInfo { Host = settings["VxHost"], Port = port, Username = settings["VxUsername"], Password = settings["VxPassword"] };
+		}
 
 		/// <summary>
 		/// Load the resources manually.
