@@ -61,7 +61,9 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
       Info             = info;
       _mainEventLoopCts = new CancellationTokenSource();
       _writeQueue      = new AwaitableConcurrentQueue<byte[]>(_mainEventLoopCts.Token);
-      _mainEventLoop = Task.Run(MainEventLoop);
+      var mainEventLoop = new Task<Task>(MainEventLoop);                                       // IsStarted before the loop runs
+      _mainEventLoop = mainEventLoop.Unwrap();
+      mainEventLoop.Start(TaskScheduler.Default);
       return Task.CompletedTask;
     }
 
