@@ -45,7 +45,6 @@ namespace VxSdkNet
     {
         public string Id { get; internal set; }
         public string Type { get; internal set; }
-        public string Name { get; internal set; }
         public int Severity { get; internal set; }
     }
 
@@ -106,7 +105,7 @@ namespace VxSdkNet
 
     public class InternalEvent
     {
-        public enum EventType { Unknown, Connection, Connectionend, Disconnection, Disconnectionend }
+        public enum EventType { Connection, Connectionend, Disconnection, Disconnectionend }
 
         public EventType Type { get; internal set; }
     }
@@ -272,7 +271,6 @@ namespace VxSdkNet
                 {
                     Id = Guid.NewGuid().ToString(),
                     Type = newSituation.Type,
-                    Name = newSituation.Name,
                     Severity = newSituation.Severity
                 });
             }
