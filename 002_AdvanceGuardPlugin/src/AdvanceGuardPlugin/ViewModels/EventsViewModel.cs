@@ -70,6 +70,7 @@ namespace AdvanceGuardPlugin.ViewModels
 					DisplayErrorMessage("VideoXpert Error: " + VxApi.LoginResult, false, true);
 				}
 			}
+			AppSettings = AppSettings ?? await GetSettings();
 			DisplayErrorMessage(null, false, false);
 
 			await VxApi.SubscribeToGalvazaVxEvents();
