@@ -41,6 +41,9 @@ namespace AdvanceGuardCommon.Tests
                 galvaza.ReceivedAlarmReport += (sender, e) => alarms.Add(e);
                 galvaza.ReceivedCameraReport += (sender, e) => cameras.Add(e);
                 galvaza.ReceivedHeartbeatReport += (sender, e) => heartbeats.Add(true);
+                galvaza.ReceivedAlarmReport += delegate { };                          // a second subscriber of each
+                galvaza.ReceivedCameraReport += delegate { };
+                galvaza.ReceivedHeartbeatReport += delegate { };
 
                 await lt.SendReport(AlarmReportXml);
                 Assert.True(alarms.TryTake(out var report, Wait));
@@ -124,6 +127,7 @@ namespace AdvanceGuardCommon.Tests
 
                 var changes = new BlockingCollection<bool>();
                 galvaza.ConnectionChanged += (sender, isConnected) => changes.Add(isConnected);
+                galvaza.ConnectionChanged += delegate { };
                 await Connect(lt, galvaza);
                 Assert.True(changes.TryTake(out var connected, Wait) && connected);
 

@@ -36,7 +36,7 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
 
     public GalvazaInfo Info { get; private set; }
     public bool IsStarted => _mainEventLoop != null && _mainEventLoopCts != null;
-    public bool IsConnected => _tcpClient != null && _tcpClient.Client != null && _tcpClient.Connected;
+    public bool IsConnected => _tcpClient?.Client?.Connected == true;
 
     public GalvazaApiSvc()
     {
@@ -295,7 +295,7 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
           if (header[5] == 1)                           // heartbeat
           {
             Log.Trace("Heartbeat");
-            ReceivedHeartbeatReport?.BeginInvoke(this, EventArgs.Empty, null, null);
+            Task.Run(() => ReceivedHeartbeatReport?.Invoke(this, EventArgs.Empty));
           }
           else if (header[5] == 0)                      // report data
           {
@@ -421,7 +421,8 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
     {
       RaisePropertyChanged(nameof(IsStarted));
       RaisePropertyChanged(nameof(IsConnected));
-      ConnectionChanged?.BeginInvoke(this, IsConnected, null, null);
+      var isConnected = IsConnected;
+      Task.Run(() => ConnectionChanged?.Invoke(this, isConnected));
     }
 
     /// <summary>
@@ -473,11 +474,11 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
             break;
           case "AlarmReport":
             var alarmReport = Utils.DeserializeXml<AlarmReport.AlarmReport>(xmlReport);
-            ReceivedAlarmReport?.BeginInvoke(this, new NavAlarmReport(alarmReport), null, null);
+            Task.Run(() => ReceivedAlarmReport?.Invoke(this, new NavAlarmReport(alarmReport)));
             break;
           case "CameraReport":
             var cameraReport = Utils.DeserializeXml<CameraReport.CameraReport>(xmlReport);
-            ReceivedCameraReport?.BeginInvoke(this, new NavCameraReport(cameraReport), null, null);
+            Task.Run(() => ReceivedCameraReport?.Invoke(this, new NavCameraReport(cameraReport)));
             break;
           default:
             Log.Warn($"Attempted to FireReport for a report we currently do not support - {xmlElements.Root.Name.LocalName}");
