@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using AdvanceGuardCommon.Services.GalvazaApi;
 using AdvanceGuardCommon.Services.GalvazaApi.Types;
@@ -140,6 +141,23 @@ namespace AdvanceGuardCommon.Tests
                 Assert.Same(lt.Closed, await Task.WhenAny(lt.Closed, Task.Delay(Wait)));
                 Assert.False(galvaza.IsConnected);
             }
+        }
+    }
+
+    public class AwaitableConcurrentQueueTests
+    {
+        [Fact]
+        public void CancellingClosesTheQueueWithAnItemPendingOrAlreadyCancelled()
+        {
+            var cts = new CancellationTokenSource();
+            var queue = new AwaitableConcurrentQueue<byte[]>(cts.Token);
+            queue.Enqueue(new byte[1]);
+
+            cts.Cancel();
+
+            Assert.True(queue.ItemAvailableTask.IsCanceled);
+            Assert.False(queue.TryDequeue(out _));
+            Assert.True(new AwaitableConcurrentQueue<byte[]>(cts.Token).ItemAvailableTask.IsCanceled);
         }
     }
 

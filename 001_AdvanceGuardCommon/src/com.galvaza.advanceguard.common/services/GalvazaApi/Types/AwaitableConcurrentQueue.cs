@@ -23,10 +23,10 @@ namespace AdvanceGuardCommon.Services.GalvazaApi.Types
     /// </summary>
     public AwaitableConcurrentQueue(CancellationToken cancellationToken)
     {
-      _cancellationTokenRegistration = cancellationToken.Register(Close);
       _queue = new ConcurrentQueue<T>();
       _queueLock = new object();
       _itemIsAvailableSource = new TaskCompletionSource<bool>();
+      _cancellationTokenRegistration = cancellationToken.Register(Close);
     }
 
     /// <summary>
@@ -108,6 +108,10 @@ namespace AdvanceGuardCommon.Services.GalvazaApi.Types
         Log.Debug("Closing queue - clearing, marking as cancelled");
         _cancellationTokenRegistration.Dispose();
         _queue.Clear();
+        if (_itemIsAvailableSource.Task.IsCompleted)
+        {
+          _itemIsAvailableSource = new TaskCompletionSource<bool>();
+        }
         _itemIsAvailableSource.SetCanceled();
       }
     }
