@@ -137,10 +137,17 @@ namespace AdvanceGuardCommon.Services.VxApi
                 Func<bool> keepTrying = () => !IsLoggedIn && !_loginForeverCts.IsCancellationRequested;
                 while (keepTrying())
                 {
-                    await Login(info);
+                    try
+                    {
+                        await Login(info);
+                    }
+                    catch (Exception x)
+                    {
+                        Log.Error(x, "Threw while LoginForever");
+                    }
                     if (keepTrying())
                     {
-                        await Task.Delay(TimeSpan.FromSeconds(10));
+                        await Task.Delay(TimeSpan.FromSeconds(10), _loginForeverCts.Token).RunAsyncTest();
                     }
                 }
                 _loginForeverCts = null;
@@ -284,7 +291,7 @@ namespace AdvanceGuardCommon.Services.VxApi
                 };
 
                 var list = await Run(() => _system.GetSituations(filters));
-                var serSituation = list.FirstOrDefault();
+                var serSituation = list?.FirstOrDefault();
                 if (serSituation == null)
                 {
                     var newSituation = new NewSituation
@@ -309,7 +316,7 @@ namespace AdvanceGuardCommon.Services.VxApi
                     if (result == VxSdkNet.Results.Value.Success)
                     {
                         list = await Run(() => _system.GetSituations(filters));
-                        serSituation = list.FirstOrDefault();
+                        serSituation = list?.FirstOrDefault();
                     }
                     else
                     {
@@ -353,7 +360,7 @@ namespace AdvanceGuardCommon.Services.VxApi
             };
             
             var dataSources = await Run(() => _system.GetDataSources(filters));
-            if (dataSources.Any())
+            if (dataSources != null && dataSources.Any())
             {
                 dataSource = new VxDataSource(dataSources.First());
             }
@@ -475,10 +482,10 @@ namespace AdvanceGuardCommon.Services.VxApi
         private async Task<DataObject> GetDataObject(string id)
         {
             var user = await GetUser();
-            return (await Run(() => _system.GetDataObjects(null))).FirstOrDefault(obj =>
+            return (await Run(() => _system.GetDataObjects(null)))?.FirstOrDefault(obj =>
                 obj.ClientType == id && 
                 obj.OwnerName.IsValid() &&
-                obj.OwnerName == user.Name);
+                obj.OwnerName == user?.Name);
         }
 
         private async Task<bool> TestConnection()
