@@ -192,10 +192,13 @@ namespace AdvanceGuardPlugin.ViewModels
 
 		private void VxApiVxEventSent(object sender, VxEvent e)
 		{
-			lock (_alarmCollectionLock)
+			UiDispatcher.Invoke(() =>
 			{
-				UiDispatcher.Invoke(new Action<VxEvent>(OnVxApiVxEventSent), e);
-			}
+				lock (_alarmCollectionLock)
+				{
+					OnVxApiVxEventSent(e);
+				}
+			});
 		}
 
 		private void VxApiConnectionChanged(object sender, bool isConnected)
@@ -270,7 +273,7 @@ namespace AdvanceGuardPlugin.ViewModels
 
 					case "SecurityAlarm":
 						var areas = Utils.DeserializeJson<string[]>(e.PropRelatedAreasValue);
-						if (!areas.Any())
+						if (areas == null || !areas.Any())
 						{
 							areas = new[] { "None" };
 						}
