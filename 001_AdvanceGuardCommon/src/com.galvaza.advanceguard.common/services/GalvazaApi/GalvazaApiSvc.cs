@@ -295,7 +295,7 @@ namespace AdvanceGuardCommon.Services.GalvazaApi
           if (header[5] == 1)                           // heartbeat
           {
             Log.Trace("Heartbeat");
-            Task.Run(() => ReceivedHeartbeatReport?.Invoke(this, EventArgs.Empty));
+            Task.Run(() => ReceivedHeartbeatReport?.Invoke(this, EventArgs.Empty)).RunAsync();
           }
           else if (header[5] == 0)                      // report data
           {
