@@ -227,7 +227,6 @@ namespace AdvanceGuardCommon
                 var fieldInfo = cachePolicyType.GetField("_tsPerBucket", BindingFlags.NonPublic | BindingFlags.Static);
                 if (fieldInfo != null && fieldInfo.FieldType == typeof(TimeSpan))
                 {
-                    var current_ts = (TimeSpan)fieldInfo.GetValue(null);
                     fieldInfo.SetValue(null, TimeSpan.FromSeconds(1.0));
                     cache = new MemoryCache(cacheName);
                 }
@@ -270,9 +269,9 @@ namespace AdvanceGuardCommon
 
             // Weight by taking the mean and then multiply it out to 10
             double weighted = (severity + priority) / 20.0 * 10;
-            weighted = (ushort)Math.Round(weighted);
-            weighted = (ushort)Math.Min(weighted, 10);
-            weighted = (ushort)Math.Max(weighted, 1);
+            weighted = Math.Round(weighted);
+            weighted = Math.Min(weighted, 10);
+            weighted = Math.Max(weighted, 1);
 
             // Invert, 10 is least important, 1 is most important
             ushort VxInstructionPriority = (ushort)(11 - weighted);

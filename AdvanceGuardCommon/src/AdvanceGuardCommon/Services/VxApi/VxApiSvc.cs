@@ -246,8 +246,7 @@ namespace AdvanceGuardCommon.Services.VxApi
             }
             
             var situations = await GetGalvazaSituations();
-            var serSituations = situations;
-            var result = await Run(() => _system.SubscribeToEventsByType(OnEvent, serSituations, false));
+            var result = await Run(() => _system.SubscribeToEventsByType(OnEvent, situations, false));
             if (result != VxSdkNet.Results.Value.Success)
             {
                 Log.Warn($"{result}: Unable to subscribe to the Situations required by Galvaza.");
