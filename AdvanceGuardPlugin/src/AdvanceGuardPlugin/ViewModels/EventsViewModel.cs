@@ -247,7 +247,7 @@ namespace AdvanceGuardPlugin.ViewModels
 
 				switch (e.PropAlarmTypeValue)
 				{
-					case "HealthAlarm":
+					case Const.AlarmTypeHealth:
 						newAlarm = new HealthAlarm(new HealthAlarmModel(e.PropAlarmIdValue)
 						{
 							AlarmState = alarmState,
@@ -258,7 +258,7 @@ namespace AdvanceGuardPlugin.ViewModels
 						});
 						break;
 
-					case "HighwayAlarm":
+					case Const.AlarmTypeHighway:
 						newAlarm = new HighwayAlarm(new HighwayAlarmModel(e.PropAlarmIdValue)
 						{
 							AlarmState = alarmState,
@@ -271,7 +271,7 @@ namespace AdvanceGuardPlugin.ViewModels
 						});
 						break;
 
-					case "SecurityAlarm":
+					case Const.AlarmTypeSecurity:
 						var areas = Utils.DeserializeJson<string[]>(e.PropRelatedAreasValue);
 						if (areas == null || !areas.Any())
 						{

@@ -88,16 +88,16 @@ namespace AdvanceGuardCommon.Services.VxApi.Types
     /// <summary>
     /// Get the VSS data_source_id property value
     /// </summary>
-    public string PropDataSourceIdValue => Properties.FirstOrDefault(kv => kv.Key == "data_source_id").Value;
-    public string PropAlarmTypeValue => Properties.FirstOrDefault(kv => kv.Key == "AlarmType").Value;
-    public string PropAlarmIdValue => Properties.FirstOrDefault(kv => kv.Key == "AlarmId").Value;
-    public string PropDescriptionValue => Properties.FirstOrDefault(kv => kv.Key == "Description").Value;
+    public string PropDataSourceIdValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropDataSourceId).Value;
+    public string PropAlarmTypeValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropAlarmType).Value;
+    public string PropAlarmIdValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropAlarmId).Value;
+    public string PropDescriptionValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropDescription).Value;
     public ushort? PropPriorityValue
     {
       get
       {
         ushort? priority = null;
-        var prop = Properties.FirstOrDefault(kv => kv.Key == "Priority").Value;
+        var prop = Properties.FirstOrDefault(kv => kv.Key == Const.PropPriority).Value;
         if (prop.IsValid())
         {
           priority = ushort.Parse(prop);
@@ -106,11 +106,11 @@ namespace AdvanceGuardCommon.Services.VxApi.Types
         return priority;
       }
     }
-    public string PropCategoryValue => Properties.FirstOrDefault(kv => kv.Key == "Category").Value;
-    public string PropSeverityValue => Properties.FirstOrDefault(kv => kv.Key == "Severity").Value;
-    public string PropRelatedAreasValue => Properties.FirstOrDefault(kv => kv.Key == "RelatedAreas").Value?.Replace("\\\"", "\"");
-    public string PropSubTypeValue => Properties.FirstOrDefault(kv => kv.Key == "SubType").Value;
-    public string PropCarriagewayNameValue => Properties.FirstOrDefault(kv => kv.Key == "CarriagewayName").Value;
+    public string PropCategoryValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropCategory).Value;
+    public string PropSeverityValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropSeverity).Value;
+    public string PropRelatedAreasValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropRelatedAreas).Value?.Replace("\\\"", "\"");
+    public string PropSubTypeValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropSubType).Value;
+    public string PropCarriagewayNameValue => Properties.FirstOrDefault(kv => kv.Key == Const.PropCarriagewayName).Value;
 
     public async Task<VxDataSource> GetDataSource()
     {
