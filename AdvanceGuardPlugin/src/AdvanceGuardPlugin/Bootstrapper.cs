@@ -21,7 +21,7 @@ namespace AdvanceGuardPlugin
 		#region Properties - Public
 
 		/// <summary>
-		/// Determines if the ShellViewModel shell has been run.
+		/// Determines if the shell has been run.
 		/// </summary>
 		public bool HasRun => Container != null;
 
@@ -75,9 +75,9 @@ namespace AdvanceGuardPlugin
 		}
 
 		/// <summary>
-		/// Creates the ShellViewModel shell.
+		/// Creates the shell.
 		/// </summary>
-		/// <returns>ShellViewModel shell window instance.</returns>
+		/// <returns>The shell window instance.</returns>
 		protected override DependencyObject CreateShell()
 		{
 			DependencyObject shell = null;
@@ -95,7 +95,7 @@ namespace AdvanceGuardPlugin
 		}
 
 		/// <summary>
-		/// Initializes the ShellViewModel shell.
+		/// Initializes the shell.
 		/// </summary>
 		protected override void InitializeShell()
 		{
